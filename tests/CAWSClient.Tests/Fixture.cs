@@ -24,6 +24,23 @@ namespace CAWSClient.Tests
             return new X509Certificate2(RepoPath("stubs/certs/" + a_file)).GetCertHashString();
         }
 
+        /// <summary>
+        /// Saves a setting of the add-in under HKCU; null deletes it.
+        /// </summary>
+        public static void SetConfig(string a_name, string a_value)
+        {
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\VB and VBA Program Settings\ClientApplication.xla\Configuration");
+            if (a_value == null)
+            {
+                key.DeleteValue(a_name, false);
+            }
+            else
+            {
+                key.SetValue(a_name, a_value);
+            }
+            key.Close();
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
