@@ -55,6 +55,8 @@ namespace CAWSClient{
                          X509Certificate signCert){
             
             this.e_trace = new CysaNix.CysaNixServiceWse();
+            // Accepts only a server certificate with no validation problem.
+            ServicePointManager.CertificatePolicy = new TrustAllCertificatePolicy();
             
             e_trace.Url = URL;
             // The login certificate is only used as a client certificate on the connection; null

@@ -167,7 +167,7 @@ namespace CAWSClient
                         throw new Exception( "Unsupported data type" );
                        
                 }
-                return false;
+                return true;
              } catch( Exception e ) {
                 this.m_ExceptionHandler( e );
                 return false;
@@ -360,7 +360,7 @@ namespace CAWSClient
             if(this.m_has_errors) {
                 return false;
             }
-            if( certif_frm.ShowDialog() == DialogResult.OK ) {
+            if( certif_frm.ShowDialog(new ExcelWindow(a_excel_hwnd)) == DialogResult.OK ) {
                 this.m_ssl_cert = certif_frm.SSLCertificate;
                 this.m_sign_cert = certif_frm.SignCertificate;
                 certif_frm.Close();
