@@ -18,7 +18,7 @@ namespace Microsoft.Web.Services2.Security.X509
             m_certificate = a_certificate;
         }
 
-        public X509Certificate2 Certificate2
+        internal X509Certificate2 Certificate2
         {
             get { return m_certificate; }
         }
