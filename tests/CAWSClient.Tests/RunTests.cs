@@ -47,6 +47,8 @@ namespace CAWSClient.Tests
             Fixture.SetConfig("DATE_FORMAT", "dd.MM.yyyy");
             Main main = Init();
             Assert.True(main.AddParam("day", "05.03.2024", "DATE"));
+            RunSynchrous(main, "ECHO");
+            Assert.Contains("<Param Type=\"DateParam\" Name=\"day\">2024-03-05</Param>", main.Result);
             Assert.False(main.AddParam("other", "2024-3-5", "DATE"));
             Assert.Contains(Text("100003") + " (2024-3-5).", main.Errors);
         }
