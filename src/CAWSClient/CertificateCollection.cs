@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 
 namespace CAWSClient
 {
-	public class CertificateCollection
+	public class CertificateCollection : MarshalByRefObject
 	{
 		private System.Collections.ArrayList m_certs;
 		private int m_pos = 0;

@@ -441,7 +441,7 @@ namespace CAWSClient
                     strm_out.Read(byte_arr, 0, (int)(strm_out.Length));
                     writer.Close();
                     // convert to string
-                    result_xml = Encoding.Unicode.GetString(byte_arr).Trim();
+                    result_xml = Encoding.Unicode.GetString(byte_arr).TrimStart('\uFEFF').Trim();
             } 
             return result_xml;
             

@@ -36,7 +36,7 @@ namespace CAWSClient
             strm_out.Read(byte_arr, 0, (int)strm_out.Length);
             writer.Close();
             // convert to string
-            string result_xml = Encoding.Unicode.GetString(byte_arr).Trim();
+            string result_xml = Encoding.Unicode.GetString(byte_arr).TrimStart('\uFEFF').Trim();
             return result_xml;
             
         }

@@ -1,5 +1,6 @@
 // Stand-in for the CysaNix SOAP service: an HTTPS server on localhost that answers
-// /wse/CysaNixService.asmx with the CysaNixService operations (see Service.cs).
+// /wse/CysaNixService.asmx with the CysaNixService operations (see Service.cs). It asks for a
+// TLS client certificate and closes connections without one from its own CA.
 using System;
 using System.Collections;
 using System.IO;
@@ -57,9 +58,15 @@ namespace CysaNixServer
             try
             {
                 using (a_client)
-                using (SslStream ssl = new SslStream(a_client.GetStream()))
+                // Takes only a client certificate that the service's own CA issued; the chain
+                // status is not used, as Mono reports UntrustedRoot for that CA on this side.
+                using (SslStream ssl = new SslStream(a_client.GetStream(), false,
+                    delegate(object a_sender, X509Certificate a_client_cert, X509Chain a_chain, SslPolicyErrors a_errors)
+                    {
+                        return a_client_cert != null && a_client_cert.Issuer == a_certificate.Issuer;
+                    }))
                 {
-                    ssl.AuthenticateAsServer(a_certificate, false, SslProtocols.Tls12, false);
+                    ssl.AuthenticateAsServer(a_certificate, true, SslProtocols.Tls12, false);
                     string[] request_line = ReadLine(ssl).Split(' ');
                     Hashtable headers = new Hashtable(StringComparer.OrdinalIgnoreCase);
                     for (string line = ReadLine(ssl); line.Length > 0; line = ReadLine(ssl))

@@ -13,7 +13,7 @@ namespace CAWSClient.Tests
         [Fact]
         public void GetCertificatesListsTheUserCertificates()
         {
-            CertificateCollection certificates = new Main().GetCertificates();
+            CertificateCollection certificates = CreateMainObject().GetCertificates();
             Dictionary<string, string> hashes = new Dictionary<string, string>();
             Dictionary<string, bool> signing = new Dictionary<string, bool>();
             string name, hash;
@@ -53,12 +53,20 @@ namespace CAWSClient.Tests
         [Fact]
         public void CreateMainObjectGivesAMainInItsOwnDomain()
         {
+            Main main = CreateMainObject();
+            Assert.True(RemotingServices.IsTransparentProxy(main));
+            Assert.Equal("<a>1</a>", main.LoadXml("<a xmlns=\"urn:a\">1</a>"));
+        }
+
+        /// <summary>
+        /// Main as the add-in takes it, from Factory with the install folder saved under HKLM.
+        /// </summary>
+        private static Main CreateMainObject()
+        {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\ExampleSoft\CysaNixClientApplication");
             key.SetValue("INSTALL_DIR", AppDomain.CurrentDomain.BaseDirectory);
             key.Close();
-            Main main = new Factory().CreateMainObject();
-            Assert.True(RemotingServices.IsTransparentProxy(main));
-            Assert.Equal("<a>1</a>", main.LoadXml("<a xmlns=\"urn:a\">1</a>").TrimStart('\uFEFF'));
+            return new Factory().CreateMainObject();
         }
     }
 }
