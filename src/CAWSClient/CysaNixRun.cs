@@ -270,8 +270,8 @@ namespace CAWSClient{
                 if(this.mSignCert!=null){
                     X509SecurityToken x509Token = new X509SecurityToken(this.mSignCert);
                     outSoap.Security.Tokens.Add(x509Token);
-                    // The signature covers only the username token, referenced by its id, not the
-                    // message body.
+                    // Besides the username token, referenced by its id, the signature covers the
+                    // message body, which WSE signs by default.
                     MessageSignature sig = new MessageSignature(x509Token);
                     SignatureReference refer = new SignatureReference("#" + token.Id);
                     refer.AddTransform(new XmlDsigExcC14NTransform());

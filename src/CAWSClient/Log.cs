@@ -9,9 +9,10 @@ namespace CAWSClient
         /// lacks.
         /// </summary>
         public static void WriteToEventLog(string a_mess, EventLogEntryType a_log_type) {
-            EventLog eventlog = new EventLog();
-            eventlog.Source = "CAWSClient.dll";
-            eventlog.WriteEntry(a_mess, a_log_type);
+            using(EventLog eventlog = new EventLog()) {
+                eventlog.Source = "CAWSClient.dll";
+                eventlog.WriteEntry(a_mess, a_log_type);
+            }
         }
     }
 }

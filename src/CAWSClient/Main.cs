@@ -232,10 +232,12 @@ namespace CAWSClient
             sb.Append("<").Append(a_result.Name);
             foreach(XmlAttribute atr in a_result.Attributes) {
                 if(atr.NamespaceURI.Equals("") && !atr.LocalName.Equals("xmlns")) {
-                    sb.Append(" ").Append(atr.Name).Append("=\"").Append(atr.Value).Append("\"");
+                    sb.Append(" ").Append(atr.Name).Append("=\"").Append(System.Security.SecurityElement.Escape(atr.Value)).Append("\"");
                 }
             }
             sb.Append(">");
+            // A root without children is written with an end tag, so the cut below keeps it.
+            ((XmlElement)a_result).IsEmpty = false;
             string xml = a_result.OuterXml;
             // Cuts at the first '>' in the markup, which ends the root start tag.
             int ix2 = xml.IndexOf(">");
@@ -304,12 +306,14 @@ namespace CAWSClient
                     System.Threading.Thread.Sleep(15000); //wait 15s between results checks
                     outParams = m_proxy.CheckRQResult(RQID);
                     if(!m_verifyServerSignature(this.m_proxy.ResponseSoapContext)) {
+                        this.m_is_running = false;
                         this.m_is_completed = true;
                         return;
                     }
                     state = outParams.RQState.Code;
                     m_lastCheck = System.DateTime.Now;
                 }
+                this.m_is_running = false;
                 // A cancelled loop falls through to the result check with the last state received.
                 if(state == "ERROR") {
                     AddError(SP.GetString("100025"));
@@ -403,8 +407,8 @@ namespace CAWSClient
 
 
         public string Errors {
-            // Appends the closing tag on each read.
-            get{return this.m_errors.ToString() + "</lu>";}
+            // Appends the closing tag on each read; with no error the list is empty.
+            get{return this.m_errors.Length == 0 ? "" : this.m_errors.ToString() + "</lu>";}
         }
         public string Result {
             get{return this.m_result;}

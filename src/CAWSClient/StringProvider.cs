@@ -7,7 +7,8 @@ namespace CAWSClient
     public class StringProvider
     {
         private Main m_main;
-        private XmlDocument m_sp;
+        // Empty until the string table loads, so lookups give placeholders if it never does.
+        private XmlDocument m_sp = new XmlDocument();
 
         public StringProvider(Main a_main)
         {

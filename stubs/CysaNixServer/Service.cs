@@ -11,7 +11,6 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using Microsoft.Web.Services2.Security;
 using Microsoft.Web.Services2.Security.Tokens;
-using Microsoft.Web.Services2.Security.Xml;
 
 namespace CysaNixServer
 {
@@ -56,7 +55,7 @@ namespace CysaNixServer
                 request.PreserveWhitespace = true;
                 request.XmlResolver = null;
                 request.Load(new MemoryStream(a_request));
-                Authenticate(Security.ReadFrom(request));
+                Authenticate(Security.ReadFrom(request), request);
                 XmlNamespaceManager ns = new XmlNamespaceManager(request.NameTable);
                 ns.AddNamespace("soap", Security.SoapNamespaceURI);
                 ns.AddNamespace("s", NS);
@@ -86,9 +85,9 @@ namespace CysaNixServer
 
         /// <summary>
         /// The user name and password hash must be the configured ones, and a signature of an X.509
-        /// token must cover the username token.
+        /// token must cover the username token and the Body.
         /// </summary>
-        private void Authenticate(Security a_security)
+        private void Authenticate(Security a_security, XmlDocument a_request)
         {
             UsernameToken user = null;
             foreach (SecurityToken token in a_security.Tokens)
@@ -99,14 +98,17 @@ namespace CysaNixServer
             {
                 throw Fault("FailedAuthentication", Security.NamespaceURI, "The security token could not be authenticated or authorized.", null);
             }
+            string body = "#" + ((XmlElement)a_request.DocumentElement.SelectSingleNode("*[local-name()='Body']")).GetAttribute("Id", Security.UtilityNamespaceURI);
             foreach (MessageSignature signature in a_security.Elements)
             {
+                ArrayList uris = new ArrayList();
                 foreach (SignatureReference reference in signature.References)
                 {
-                    if (signature.SigningToken is X509SecurityToken && reference.Uri == "#" + user.Id) return;
+                    uris.Add(reference.Uri);
                 }
+                if (signature.SigningToken is X509SecurityToken && uris.Contains("#" + user.Id) && uris.Contains(body)) return;
             }
-            throw Fault("FailedCheck", Security.NamespaceURI, "The username token is not signed.", null);
+            throw Fault("FailedCheck", Security.NamespaceURI, "The username token and the Body are not signed.", null);
         }
 
         /// <summary>
@@ -229,16 +231,10 @@ namespace CysaNixServer
         {
             XmlDocument doc = Envelope();
             XmlElement body = (XmlElement)doc.DocumentElement.LastChild;
-            string id = "Body-" + Guid.NewGuid().ToString();
-            body.SetAttribute("Id", Security.UtilityNamespaceURI, id);
             body.AppendChild(doc.CreateElement(a_operation + "Response", NS)).AppendChild(doc.ImportNode(a_output, true));
             Security security = new Security();
             security.Tokens.Add(m_token);
-            MessageSignature signature = new MessageSignature(m_token);
-            SignatureReference reference = new SignatureReference("#" + id);
-            reference.AddTransform(new XmlDsigExcC14NTransform());
-            signature.AddReference(reference);
-            security.Elements.Add(signature);
+            security.Elements.Add(new MessageSignature(m_token));
             security.WriteTo(doc);
             return doc;
         }

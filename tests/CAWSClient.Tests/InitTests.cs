@@ -81,6 +81,8 @@ namespace CAWSClient.Tests
             Fixture.SetConfig("LANG", "XX");
             Main main = Init();
             Assert.Contains("Cannot find language definition for language XX", main.Errors);
+            Assert.False(main.AddParam("day", "05.03.2024", "DATE"));
+            Assert.Contains("? 100003 ? (05.03.2024).", main.Errors);
         }
     }
 }

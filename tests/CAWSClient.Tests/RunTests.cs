@@ -124,7 +124,7 @@ namespace CAWSClient.Tests
             Wait(main);
             Assert.False(main.HasErrors(), main.Errors);
             Assert.Equal("Function: ECHO\narea (StringParam): north\n", main.Result.TrimStart('\uFEFF'));
-            Assert.True(main.IsRunning());
+            Assert.False(main.IsRunning());
             Assert.True(main.LastCheck > start.AddSeconds(29));
         }
 

@@ -34,7 +34,8 @@ namespace Microsoft.Web.Services2.Security
 
         /// <summary>
         /// Puts a wsse:Security header with the tokens into the envelope, then signs each
-        /// MessageSignature's references and adds the signatures after the tokens.
+        /// MessageSignature's references and, as WSE does by default, the Body, and adds the
+        /// signatures after the tokens.
         /// </summary>
         public void WriteTo(XmlDocument a_envelope)
         {
@@ -51,12 +52,14 @@ namespace Microsoft.Web.Services2.Security
             {
                 security.AppendChild(token.GetXml(a_envelope));
             }
+            string body_id = "Body-" + Guid.NewGuid().ToString();
+            ((XmlElement)a_envelope.DocumentElement.SelectSingleNode("*[local-name()='Body']")).SetAttribute("Id", UtilityNamespaceURI, body_id);
             // Read again, so the namespace declarations stand in the document as the reader sees them.
             a_envelope.LoadXml(a_envelope.OuterXml);
             security = SelectSecurity(a_envelope);
             foreach (MessageSignature signature in m_elements)
             {
-                security.AppendChild(a_envelope.ImportNode(signature.ComputeXml(a_envelope), true));
+                security.AppendChild(a_envelope.ImportNode(signature.ComputeXml(a_envelope, body_id), true));
             }
         }
 
@@ -160,7 +163,7 @@ namespace Microsoft.Web.Services2.Security
             m_references.Add(a_reference);
         }
 
-        internal XmlElement ComputeXml(XmlDocument a_envelope)
+        internal XmlElement ComputeXml(XmlDocument a_envelope, string a_body_id)
         {
             X509SecurityToken token = (X509SecurityToken)m_token;
             WsuSignedXml signed = new WsuSignedXml(a_envelope);
@@ -171,6 +174,9 @@ namespace Microsoft.Web.Services2.Security
             {
                 signed.AddReference(reference);
             }
+            SignatureReference body = new SignatureReference("#" + a_body_id);
+            body.AddTransform(new XmlDsigExcC14NTransform());
+            signed.AddReference(body);
             XmlElement token_reference = a_envelope.CreateElement("wsse", "SecurityTokenReference", Security.NamespaceURI);
             XmlElement uri = a_envelope.CreateElement("wsse", "Reference", Security.NamespaceURI);
             uri.SetAttribute("URI", "#" + token.Id);
