@@ -76,12 +76,7 @@ namespace CAWSClient{
             CysaNix.InParams inParams = pGetInParams();
             inParams.FID = FID;            
 			SignSoap();
-            CysaNix.OutParams outParams = null;	
-            
-            
-			outParams = e_trace.RunSynchrous(inParams);
-			
-			return outParams;
+            return e_trace.RunSynchrous(inParams);
 		}    
 		
 		public CysaNix.OutParams RunAsynchronous(string FID) {
@@ -89,10 +84,7 @@ namespace CAWSClient{
 		    CysaNix.InParams inParams = pGetInParams();
             inParams.FID = FID;
             SignSoap();
-            CysaNix.OutParams outParams = null;
-		    outParams = e_trace.RunAsynchrous(inParams);
-		
-		    return outParams;		
+            return e_trace.RunAsynchrous(inParams);
 	    }
 	   
 	    /// <summary>
@@ -102,10 +94,7 @@ namespace CAWSClient{
 	    public CysaNix.OutParams CheckRQResult(int RQID) 
         {     
             SignSoap();
-	        CysaNix.OutParams outParams = null;
-		    outParams = e_trace.CheckRQResult(RQID);
-		
-		    return outParams;
+	        return e_trace.CheckRQResult(RQID);
 		}
 
         public XmlDocument getSoapResponse() {
@@ -262,7 +251,7 @@ namespace CAWSClient{
                 // The server receives the Base64 of the MD5 of the UTF-8 password, sent as plain
                 // text in the token; a null password makes GetBytes throw.
                 byte[] rgbp = System.Text.Encoding.UTF8.GetBytes(this.password);
-                byte[] byteHash = (byte[])x2.ComputeHash(rgbp);
+                byte[] byteHash = x2.ComputeHash(rgbp);
                 string hashedPassword = Convert.ToBase64String(byteHash);
 
                 UsernameToken token = new UsernameToken(this.userName, hashedPassword, PasswordOption.SendPlainText);

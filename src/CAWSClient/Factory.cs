@@ -37,9 +37,7 @@ namespace CAWSClient {
            
             // Main derives from MarshalByRefObject, so the caller gets a proxy to the object
             // living in the new domain.
-            object o = objHandle.Unwrap();
-            
-            return (Main)o;
+            return (Main)objHandle.Unwrap();
             
         }
         

@@ -253,8 +253,7 @@ namespace CAWSClient
             try
             {
 
-                CysaNix.OutParams outParams = null;
-                outParams = m_proxy.RunSynchronous(m_fid);
+                CysaNix.OutParams outParams = m_proxy.RunSynchronous(m_fid);
                 
                 // A response is rejected unless it has exactly one X.509 signature from the
                 // expected server certificate.
@@ -283,8 +282,7 @@ namespace CAWSClient
             
             try {
 
-                CysaNix.OutParams outParams = null;
-                outParams = m_proxy.RunAsynchronous(m_fid);
+                CysaNix.OutParams outParams = m_proxy.RunAsynchronous(m_fid);
                 if(!m_verifyServerSignature(this.m_proxy.ResponseSoapContext)) {
                     this.m_is_completed = true;
                     return;
@@ -324,7 +322,7 @@ namespace CAWSClient
                 if(outParams.Result == null) {
                     this.AddError(SP.GetString("100004"));
                 } else {
-                    string res_xml = this.m_transform4CA((XmlNode)outParams.Result);
+                    string res_xml = this.m_transform4CA(outParams.Result);
 
                     XmlDocument  doc = new XmlDocument();
                     doc.XmlResolver = null;
