@@ -114,8 +114,8 @@ namespace CAWSClient{
                 if(el is MessageSignature) {
                     MessageSignature sig = (MessageSignature)el;
                     if(sig.SigningToken is X509SecurityToken) {
-                        X509Certificate sslcert = ((X509SecurityToken)sig.SigningToken).Certificate;
-                        return sslcert;
+                        X509Certificate server_cert = ((X509SecurityToken)sig.SigningToken).Certificate;
+                        return server_cert;
                     }
                 }
             }
@@ -247,11 +247,11 @@ namespace CAWSClient{
             SoapContext outSoap = this.e_trace.RequestSoapContext;
             if(outSoap.Security.Tokens.Count==0) {
                 //apply usernametoken
-                System.Security.Cryptography.MD5CryptoServiceProvider x2 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+                System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 // The server receives the Base64 of the MD5 of the UTF-8 password, sent as plain
                 // text in the token; a null password makes GetBytes throw.
-                byte[] rgbp = System.Text.Encoding.UTF8.GetBytes(this.password);
-                byte[] byteHash = x2.ComputeHash(rgbp);
+                byte[] passwordBytes = System.Text.Encoding.UTF8.GetBytes(this.password);
+                byte[] byteHash = md5.ComputeHash(passwordBytes);
                 string hashedPassword = Convert.ToBase64String(byteHash);
 
                 UsernameToken token = new UsernameToken(this.userName, hashedPassword, PasswordOption.SendPlainText);

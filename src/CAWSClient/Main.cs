@@ -139,12 +139,12 @@ namespace CAWSClient
                         this.m_proxy.AddStringParam( a_name, a_value );
                         break;
                     case "DATE" :
-                        string dateStr = Registry.GetConfigField("DATE_FORMAT");
+                        string dateFormat = Registry.GetConfigField("DATE_FORMAT");
                         // With the default "yyyy-M-d", "2024-3-5" parses and "05.03.2024" fails.
-                        if(dateStr == null) dateStr = "yyyy-M-d";
+                        if(dateFormat == null) dateFormat = "yyyy-M-d";
                         DateTime date = DateTime.MinValue;
                         try {
-                           date = DateTime.ParseExact(a_value, dateStr, null);
+                           date = DateTime.ParseExact(a_value, dateFormat, null);
                         } catch( FormatException ) {
 
                             this.AddError( SP.GetString( "100003" ) + " (" + a_value + ")." );
@@ -240,8 +240,8 @@ namespace CAWSClient
             ((XmlElement)a_result).IsEmpty = false;
             string xml = a_result.OuterXml;
             // Cuts at the first '>' in the markup, which ends the root start tag.
-            int ix2 = xml.IndexOf(">");
-            sb.Append( xml.Substring(ix2+1) );
+            int root_tag_end = xml.IndexOf(">");
+            sb.Append( xml.Substring(root_tag_end+1) );
             
             return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + sb.ToString();
         }
@@ -520,18 +520,18 @@ namespace CAWSClient
         }
         private bool m_verifyServerSignature(SoapContext a_sc) {
             int sig_count = 0;
-            X509Certificate sslcert = null;
+            X509Certificate server_cert = null;
             foreach(ISecurityElement el in a_sc.Security.Elements) {
                 if(el is MessageSignature) {
                     MessageSignature sig = (MessageSignature)el;
                     if(sig.SigningToken is X509SecurityToken) {
                         sig_count++;
-                        sslcert = ((X509SecurityToken)sig.SigningToken).Certificate;
+                        server_cert = ((X509SecurityToken)sig.SigningToken).Certificate;
                     }
                 }
             }
-            // Zero signatures give the same error as several, so sslcert is never null past this
-            // point.
+            // Zero signatures give the same error as several, so server_cert is never null past
+            // this point.
             if(sig_count!=1) {
                 AddError("Cannot verify server response: Too many signatures.");
                 return false;
@@ -540,12 +540,12 @@ namespace CAWSClient
             doc.Load(Registry.GetProfileDirectory() + "\\server_properties.xml");
             // The expected SHA-1 hash comes from the profile file; hex case is ignored when
             // comparing.
-            XmlNode tmp = doc.SelectSingleNode("//current_profile/sha1_server_cert_hash");
-            if(tmp==null) {
+            XmlNode hash_node = doc.SelectSingleNode("//current_profile/sha1_server_cert_hash");
+            if(hash_node==null) {
                 AddError("Cannot find server certificate hash. Server response cannot be verified.");
                 return false;
             }
-            if(!tmp.InnerText.ToUpper().Equals(sslcert.GetCertHashString().ToUpper())) {
+            if(!hash_node.InnerText.ToUpper().Equals(server_cert.GetCertHashString().ToUpper())) {
                 AddError("Cannot verify server response: bad server certificate.");
                 return false;
             }

@@ -38,7 +38,7 @@ namespace CAWSClient
             XmlNode l_lang_file = l_sp_index.SelectSingleNode(@"/LANGUAGES/LANG[@code='" + l_lang + @"']/@rurl");
             if (l_lang_file == null) { m_main.AddError("Cannot find language definition for language " + l_lang + " in " + l_file); return; }
 
-            string l_file_1 = l_lang_file.Value;
+            string l_lang_path = l_lang_file.Value;
 
             m_sp = new XmlDocument();
             m_sp.XmlResolver = null;
@@ -46,12 +46,12 @@ namespace CAWSClient
             {
                 // rurl is appended directly to the profile folder, so it must start with a
                 // backslash.
-                m_sp.Load(l_prof_dir + l_file_1);
+                m_sp.Load(l_prof_dir + l_lang_path);
             }
             catch (Exception exc)
             {
                 // On failure the object stays constructed, and lookups then see an empty document.
-                m_main.AddError("Error while opening " + l_file_1 + ":\n" + exc.Message);
+                m_main.AddError("Error while opening " + l_lang_path + ":\n" + exc.Message);
             }
         }
 
